@@ -96,7 +96,7 @@ namespace ValheimResinFuel
             {
                 if (!inventory.HaveItem(name)) return true; // let original show "no fuel"
                 inventory.RemoveItem(name, 1);
-                NView(__instance)?.InvokeRPC("RPC_AddFuel", System.Array.Empty<object>());
+                NView(__instance)?.InvokeRPC("RPC_AddFuel");
                 user.Message(MessageHud.MessageType.Center, "$msg_added " + name);
                 __result = true;
                 return false;
