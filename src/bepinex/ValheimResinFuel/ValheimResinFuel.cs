@@ -31,7 +31,7 @@ namespace ValheimResinFuel
 
     internal static class Patches
     {
-        private static readonly FieldInfo FZNview =
+        private static readonly FieldInfo NViewField =
             AccessTools.Field(typeof(Smelter), "m_nview");
 
         private static string _resinSharedName;
@@ -57,7 +57,7 @@ namespace ValheimResinFuel
 
         private static ZNetView NView(Smelter s)
         {
-            return (ZNetView)FZNview.GetValue(s);
+            return (ZNetView)NViewField.GetValue(s);
         }
 
         private static float GetFuel(Smelter s)
