@@ -42,8 +42,8 @@ namespace ValheimResinFuel
             if (ObjectDB.instance != null)
             {
                 GameObject resin = ObjectDB.instance.GetItemPrefab("Resin");
-                ItemDrop id = resin != null ? resin.GetComponent<ItemDrop>() : null;
-                if (id != null) { _resinSharedName = id.m_itemData.m_shared.m_name; return _resinSharedName; }
+                ItemDrop drop = resin != null ? resin.GetComponent<ItemDrop>() : null;
+                if (drop != null) { _resinSharedName = drop.m_itemData.m_shared.m_name; return _resinSharedName; }
             }
             return "$item_resin";
         }
