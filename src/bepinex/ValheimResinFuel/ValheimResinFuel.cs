@@ -67,7 +67,7 @@ namespace ValheimResinFuel
             return nv.GetZDO().GetFloat(ZDOVars.s_fuel, 0f);
         }
 
-        // ---- unified AddFuel override ---------------------------------------
+        // ---- AddFuel override: burn resin as fuel --------------------------
         // Returns false when resin is handled so the original OnAddFuel does
         // NOT also run / double-consume fuel.
         [HarmonyPatch(typeof(Smelter), "OnAddFuel")]
